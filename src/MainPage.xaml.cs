@@ -7,7 +7,6 @@ using Microsoft.Phone.Controls;
 using System.Runtime.CompilerServices;
 using System.Windows.Navigation;
 using Microsoft.Phone.Shell;
-using Microsoft.Advertising.Mobile.Common;
 using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework.GamerServices;
 
