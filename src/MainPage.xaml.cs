@@ -75,7 +75,7 @@ namespace GalleryDownloader
                 }
 
                 // also look at all images instead of just links since the previous method can miss some
-                matches = Regex.Matches(content, @"<img+.+src=[""'](?<Url>[^""']*)(?=[""'])", RegexOptions.IgnoreCase);
+                matches = Regex.Matches(content, @"<img+[^>]+src=[""'](?<Url>[^""']*)(?=[""'])", RegexOptions.IgnoreCase);
                 foreach (Match m in matches)
                 {
                     try
@@ -134,6 +134,7 @@ namespace GalleryDownloader
                     ScanPopup.IsOpen = false;
                     return;
                 }
+                ScanPopup.IsOpen = false;
                 // Checked again because the flag may have changed before this queued action ran.
                 if (_navigating) return;
                 _navigating = true;
