@@ -1,4 +1,6 @@
-using System.Text;
+using System;
+using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -27,8 +29,7 @@ namespace GalleryDownloader.Tests
         {
             using (var phone = new PhoneRun())
             {
-                phone.Files["a.html"] = Encoding.UTF8.GetBytes("<p>a</p>");
-                var (output, _) = phone.Run("type WebUrl " + phone.Site.Substring(7) + "a.html\ntap go\nscreen\n"
+                var (output, _) = phone.Run(phone.Open("a.html", "<p>a</p>").Replace("http://", "") + "screen\n"
                     + "type WebUrl not a url\ntap go\ntype WebUrl\ntap go\n");
 
                 Assert.Contains("WebUrl: [" + phone.Site + "a.html]\n(go)\nWebProgressBar: idle\nweb: browser " + phone.Site + "a.html\n", output);
@@ -42,9 +43,7 @@ namespace GalleryDownloader.Tests
         {
             using (var phone = new PhoneRun())
             {
-                phone.Files["a.html"] = Encoding.UTF8.GetBytes("<p>a</p>");
-                phone.Files["b.html"] = Encoding.UTF8.GetBytes("<p>b</p>");
-                var (output, _) = phone.Run("type WebUrl " + phone.Site + "a.html\ntap go\ntype WebUrl " + phone.Site + "b.html\ntap go\ntap back\nscreen\n");
+                var (output, _) = phone.Run(phone.Open("a.html", "<p>a</p>") + phone.Open("b.html", "<p>b</p>") + "tap back\nscreen\n");
 
                 Assert.Contains("WebUrl: [" + phone.Site + "a.html]\n(go)\nWebProgressBar: idle\nweb: browser " + phone.Site + "a.html\n", output);
             }
@@ -55,15 +54,45 @@ namespace GalleryDownloader.Tests
         {
             using (var phone = new PhoneRun())
             {
-                phone.Files["none.html"] = Encoding.UTF8.GetBytes("<p>no images</p>");
-                phone.Files["a.html"] = Encoding.UTF8.GetBytes("<p><img src=\"x.png\"> <img alt='y' src='y.png'></p><img src=\"x.png\">");
                 phone.Files["x.png"] = phone.Files["y.png"] = PhoneRun.Png(60, 60);
-                var (output, _) = phone.Run("type WebUrl " + phone.Site + "none.html\ntap go\ntap images\nscreen\n"
-                    + "type WebUrl " + phone.Site + "a.html\ntap go\ntap images\nback\ntap images\nscreen\n");
+                var (output, _) = phone.Run(phone.Open("none.html", "<p>no images</p>") + "tap images\nscreen\n"
+                    + phone.Open("a.html", "<p><img src=\"x.png\"> <img alt='y' src='y.png'></p><img src=\"x.png\">") + "tap images\nback\ntap images\nscreen\n");
 
                 Assert.Contains("message: Sorry, I was unable to find any images", output);
                 Assert.DoesNotContain("ScanPopup", output);
                 Assert.Contains("\n[ ] " + phone.Site + "x.png\nimage 60x60\n[ ] " + phone.Site + "y.png\nimage 60x60\nSavingProgressBar", output);
+            }
+        }
+
+        [Fact]
+        public void J5_ThumbnailsDropFailedAndSmallImages()
+        {
+            using (var phone = new PhoneRun())
+            {
+                phone.Files["wide.png"] = PhoneRun.Png(60, 48);
+                phone.Files["tall.png"] = PhoneRun.Png(48, 70);
+                phone.Files["small.png"] = PhoneRun.Png(60, 47);
+                var (output, _) = phone.Run(phone.Open("a.html", "<img src='wide.png'><img src='small.png'><img src='gone.png'><img src='tall.png'>") + "tap images\nscreen\n");
+
+                Assert.StartsWith("[ ] " + phone.Site + "wide.png\nimage 60x48\n[ ] " + phone.Site + "tall.png\nimage 48x70\nSavingProgressBar", output);
+            }
+        }
+
+        [Fact]
+        public void J6_SaveTickedImagesToPicturesHub()
+        {
+            using (var phone = new PhoneRun())
+            {
+                byte[][] images = { phone.Files["a.png"] = PhoneRun.Png(50, 50), phone.Files["b.png"] = PhoneRun.Png(60, 60) };
+                var (output, _) = phone.Run(phone.Open("a.html", "<img src='a.png'><img src='b.png'>")
+                    + "tap images\ntap select all\ntap save\nwait Gallery saved\nscreen\nback\nscreen\ntap close\nscreen\n");
+                string[] saved = Directory.GetFiles(Path.Combine(phone.Home, "Phone", "Pictures"), "GalleryDownload*");
+
+                Assert.Equal(images.Select(Convert.ToBase64String).Order(), saved.Select(f => Convert.ToBase64String(File.ReadAllBytes(f))).Order());
+                Assert.Contains("b.png\nimage 60x60\nSavingProgressBar: idle\nAd: [ad]\nGallerySavedPopup: popup\nGallery saved\nPopupCloseBtn: (close)\n", output);
+                Assert.DoesNotContain("[x]", output);
+                Assert.Contains("b.png\nimage 60x60\nSavingProgressBar: idle\nAd: [ad]\napp bar: save | select all\n", output);
+                Assert.EndsWith("app bar: back | images | settings\n", output);
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using SkiaSharp;
 
@@ -51,6 +52,15 @@ namespace GalleryDownloader.Tests
                 phone.WaitForExit();
                 return (output, phone.ExitCode);
             }
+        }
+
+        /// <summary>
+        /// Serves the page; the commands that open it in the app's browser.
+        /// </summary>
+        public string Open(string page, string html)
+        {
+            Files[page] = Encoding.UTF8.GetBytes(html);
+            return "type WebUrl " + Site + page + "\ntap go\n";
         }
 
         public static byte[] Png(int width, int height)
