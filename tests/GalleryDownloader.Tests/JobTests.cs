@@ -95,5 +95,32 @@ namespace GalleryDownloader.Tests
                 Assert.EndsWith("app bar: back | images | settings\n", output);
             }
         }
+
+        [Fact]
+        public void J7_SettingsLastAndFilterThumbnails()
+        {
+            using (var phone = new PhoneRun())
+            {
+                phone.Files["narrow.png"] = PhoneRun.Png(99, 60);
+                phone.Files["wide.png"] = PhoneRun.Png(100, 48);
+                string help = phone.Run("tap settings\ntype MinImageWidth 100\ntype MinImageHeight abc\nswipe\nscreen\n").Output;
+                var (output, _) = phone.Run("tap settings\nscreen\nback\n" + phone.Open("a.html", "<img src='narrow.png'><img src='wide.png'>") + "tap images\nscreen\n");
+
+                Assert.StartsWith("pivot help\nType a web address", help);
+                Assert.StartsWith("pivot about\nVersion=1.0.0.0\nminimum image width\nMinImageWidth: [100]\nminimum image height\nMinImageHeight: [48]\n", output);
+                Assert.EndsWith("RateHyperlinkButton: (rate this app)\n[ ] " + phone.Site + "wide.png\nimage 100x48\nSavingProgressBar: idle\nAd: [ad]\napp bar: save | select all\n", output);
+            }
+        }
+
+        [Fact]
+        public void J8_RateAppReturnsToSameTab()
+        {
+            using (var phone = new PhoneRun())
+            {
+                var (output, _) = phone.Run("tap settings\nswipe\ntap rate this app\nscreen\nback\nscreen\n");
+
+                Assert.Equal("store: review page of this app\nstore: review page of this app\npivot help\n", output.Substring(0, output.IndexOf("Type")));
+            }
+        }
     }
 }
