@@ -205,7 +205,7 @@ namespace Microsoft.Phone.Shell
 
     public class PhoneApplicationService
     {
-        internal static readonly string Data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Phone");
+        internal static readonly string Data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Phone");
         private static readonly string Tombstoned = Path.Combine(Data, "tombstone.xml");
         internal static string Outside;
 

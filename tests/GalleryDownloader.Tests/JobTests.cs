@@ -122,5 +122,37 @@ namespace GalleryDownloader.Tests
                 Assert.Equal("store: review page of this app\nstore: review page of this app\npivot help\n", output.Substring(0, output.IndexOf("Type")));
             }
         }
+
+        [Fact]
+        public void J9_CrashIsReportedOnNextStart()
+        {
+            using (var phone = new PhoneRun())
+            {
+                var (crash, code) = phone.Run("", "/AboutSettingsPage.xaml");
+                string report = phone.Run("Yes\n").Output;
+
+                Assert.Equal(1, code);
+                Assert.StartsWith("message: Sorry, something fatal happened.", crash);
+                Assert.StartsWith("Don't Panic! It looks like I crashed last time.", report);
+                Assert.Contains("mail to: support@appdev.example\nsubject: Gallery Downloader (Version=1.0.0.0): Error report\n", report);
+                Assert.Contains("Version=1.0.0.0\nThe given key 'page' was not present in the dictionary.\n   at ", report);
+                Assert.Equal("", phone.Run("").Output);
+            }
+        }
+
+        [Fact]
+        public void J10_LeaveAndComeBackAfterTombstone()
+        {
+            using (var phone = new PhoneRun())
+            {
+                string main = "WebUrl: [" + phone.Site + "a.html]\n(go)\nWebProgressBar: idle\nweb: browser " + phone.Site + "a.html\n";
+                string left = phone.Run(phone.Open("a.html", "<p>a</p>") + "tap settings\ntype MinImageWidth 70\nback\nstart\nscreen\nback\nscreen\nstart\ntombstone\n").Output;
+                string resumed = phone.Run("screen\ntap settings\nscreen\n").Output;
+
+                Assert.StartsWith("start screen\nstart screen\n" + main, left);
+                Assert.StartsWith(main, resumed);
+                Assert.Contains("MinImageWidth: [70]", resumed);
+            }
+        }
     }
 }
