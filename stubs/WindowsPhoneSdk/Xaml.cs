@@ -118,14 +118,14 @@ namespace System.Windows
 
         internal void WriteBack()
         {
-            if (_twoWay && SourceProperty() != null)
-                Xaml.Set(_target.DataContext, SourceProperty(), Property.GetValue(_target));
+            if (_twoWay && SourceProperty() is PropertyInfo source)
+                Xaml.Set(_target.DataContext, source, Property.GetValue(_target));
         }
 
         private void SourceChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == _path && SourceProperty() != null)
-                Xaml.Set(_target, Property, SourceProperty().GetValue(_target.DataContext));
+            if (e.PropertyName == _path && SourceProperty() is PropertyInfo source)
+                Xaml.Set(_target, Property, source.GetValue(_target.DataContext));
         }
 
         private PropertyInfo SourceProperty() => _target.DataContext?.GetType().GetProperty(_path);
