@@ -31,6 +31,9 @@ namespace GalleryDownloader
         public MainPage()
         {
             InitializeComponent();
+            web.LoadCompleted += new System.Windows.Navigation.LoadCompletedEventHandler(web_LoadCompleted);
+            web.Navigating += (sender2, e2) => WebProgressBar.IsIndeterminate = true;
+            web.Navigated += (sender2, e2) => WebProgressBar.IsIndeterminate = false;
             Loaded += (MainPage_Loaded);
         }
 
@@ -39,9 +42,6 @@ namespace GalleryDownloader
             (Application.Current as App).CheckCrashData();
             pc = (Application.Current as App).PageContent;
             DataContext = pc;
-            web.LoadCompleted += new System.Windows.Navigation.LoadCompletedEventHandler(web_LoadCompleted);
-            web.Navigating += (sender2, e2) => WebProgressBar.IsIndeterminate = true;
-            web.Navigated += (sender2, e2) => WebProgressBar.IsIndeterminate = false;
             _navigating = false;
             if (FirstLoad)
             {
