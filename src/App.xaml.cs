@@ -139,7 +139,7 @@ namespace GalleryDownloader
                     Microsoft.Phone.Tasks.EmailComposeTask email = new Microsoft.Phone.Tasks.EmailComposeTask();
                     email.To = "support@appdev.example";
                     email.Subject = "Gallery Downloader (" + Settings.AppVersion + "): Error report";
-                    email.Body = string.Format("\n\n\nA fatal exception occurred with Gallery Downloader.  Here are the details:\n{0}", IsolatedStorageSettings.ApplicationSettings["StackTrace"]);
+                    email.Body = string.Format("\n\n\nA fatal exception occurred with Gallery Downloader.  Here are the details:\n{0}", data);
                     email.Show();
                 }
                 // The stored trace is deleted whether or not the user chose to send it, so the
