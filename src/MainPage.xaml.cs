@@ -31,10 +31,10 @@ namespace GalleryDownloader
         public MainPage()
         {
             InitializeComponent();
-            web.LoadCompleted += new System.Windows.Navigation.LoadCompletedEventHandler(web_LoadCompleted);
+            web.LoadCompleted += web_LoadCompleted;
             web.Navigating += (sender2, e2) => WebProgressBar.IsIndeterminate = true;
             web.Navigated += (sender2, e2) => WebProgressBar.IsIndeterminate = false;
-            Loaded += (MainPage_Loaded);
+            Loaded += MainPage_Loaded;
         }
 
         private void MainPage_Loaded(object sender, RoutedEventArgs e)
